@@ -97,14 +97,10 @@ namespace KitManagement.Core
 						registryAction._actions.Add(actionInstruction);
 					}
 				}
-			}
-			{
-				// This block runs for any element, including one whose name is not Registry, when
-				// registryAction is still null.
 				string errMsg = nav.GetAttribute("ErrMsg", "");
 				registryAction.ErrMsg = errMsg;
-				return registryAction;
 			}
+			return registryAction;
 		}
 
 		/// <summary>
