@@ -207,11 +207,13 @@ namespace KitManagement.Core
 					{
 						Revision = revNav.Value;
 					}
+					ScanForIncludePath();
 				}
 			}
 			catch
 			{
 				_testsetMetaData = null;
+				returnValue = false;
 			}
 			return returnValue;
 		}

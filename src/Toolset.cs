@@ -266,6 +266,7 @@ namespace KitManagement.Core
 								_tools.Add(tool);
 							}
 						}
+						ScanForIncludePath();
 					}
 				}
 			}
@@ -312,8 +313,27 @@ namespace KitManagement.Core
             return keywords;
 		}
 
+		/// <summary>
+		/// Scans the Toolset directory for all the dirs with an inc directory and adds that
+		/// directory to the list of include directories
+		/// </summary>
 		private void ScanForIncludePath()
 		{
+			if (System.IO.Directory.Exists(this.ToolsetDirectory))
+			{
+				string[] dirs = System.IO.Directory.GetDirectories(this.ToolsetDirectory);
+
+				foreach (string dir in dirs)
+				{
+					if (System.IO.Directory.Exists(dir + @"\inc"))
+					{
+						string currPath = FileSystem.MakePathRelative(this.ToolsetDirectory, dir);
+						// Entries are relative to ToolsetDirectory with a leading backslash, for
+						// example "\foo\inc".
+						this.IncludePath.Add(@"\" + currPath + @"\inc");
+					}
+				}
+			}
 		}
 
 		/// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 
 namespace KitManagement.Core.Tests
@@ -26,12 +27,25 @@ namespace KitManagement.Core.Tests
 			return file;
 		}
 
+		/// <summary>
+		/// Writes a shell script below the folder that records its arguments in a file beside the
+		/// folder, gives it its run bit, and returns the path of the record.
+		/// </summary>
+		public string WriteRecordingScript(string relativePath)
+		{
+			string record = Path + ".args";
+			string script = Write(relativePath, "#!/bin/sh\necho \"$@\" > '" + record + "'\n");
+			Process.Start("chmod", "+x " + script).WaitForExit();
+			return record;
+		}
+
 		public void Dispose()
 		{
 			if (Directory.Exists(Path))
 			{
 				Directory.Delete(Path, true);
 			}
+			File.Delete(Path + ".args");
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Microsoft.Win32;
@@ -128,16 +127,22 @@ namespace KitManagement.Core.Tests
 		public void RemoveRunsTheUninstallerAndDeletesTheFolder()
 		{
 			Toolset toolset = Load();
-			string record = _folder.Path + ".args";
-			string script = _folder.Write("RemoveThisToolset.exe", "#!/bin/sh\necho \"$@\" > '" + record + "'\n");
-			Process.Start("chmod", "+x " + script).WaitForExit();
+			string record = _folder.WriteRecordingScript("RemoveThisToolset.exe");
 
 			toolset.Remove();
 
 			Assert.Equal("/S", File.ReadAllText(record).Trim());
-			File.Delete(record);
 			Assert.False(Directory.Exists(_folder.Path));
 			Assert.Null(Value("CompilerPath"));
+		}
+
+		[Fact]
+		public void IncludePathListsTheToolsetFoldersThatHoldAnIncFolder()
+		{
+			Directory.CreateDirectory(Path.Combine(_folder.Path, "toolset", "compiler", "inc"));
+			Directory.CreateDirectory(Path.Combine(_folder.Path, "toolset", "bin"));
+
+			Assert.Equal(new[] { @"\compiler\inc" }, Load().IncludePath);
 		}
 	}
 }
