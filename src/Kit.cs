@@ -9,8 +9,8 @@ using Common.FileSystemUtilities;
 namespace KitManagement.Core
 {
 	/// <summary>
-	/// The kit type: LoadFrom returns an empty Kit, IsDefault is always false, and QueryXPath
-	/// always returns -1.
+	/// A kit on disk, described by manifest.xml and made the default through the machine-level
+	/// BREWMP_KIT variable.
 	/// </summary>
 	public class Kit
 	{
@@ -100,7 +100,28 @@ namespace KitManagement.Core
 		/// </summary>
 		public bool IsDefault()
 		{
-			return false;
+			// Figure out the current kit
+			string kitDir = System.Environment.GetEnvironmentVariable("BREWMP_KIT", EnvironmentVariableTarget.Machine);
+			if (String.IsNullOrEmpty(kitDir))
+			{
+				return false;
+			}
+			try
+			{
+				DirectoryInfo currKitDir = new DirectoryInfo(kitDir);
+				DirectoryInfo myKitDir = new DirectoryInfo(this.KitDirectory);
+				if (currKitDir.FullName != myKitDir.FullName)
+				{
+					return false;
+				}
+			}
+			catch
+			{
+				// We're probably not installed correctly for PATH contents
+				return false;
+			}
+
+			return true;
 		}
 
 		#endregion // Properties
@@ -122,6 +143,21 @@ namespace KitManagement.Core
 		{
 			Kit returnValue = new Kit();
 
+			if (!System.IO.Directory.Exists(path))
+			{
+				// Can't include what doesn't exist
+				return null;
+			}
+			returnValue.DirectoryPath = FileSystem.ResolvePath(path);
+			System.IO.DirectoryInfo currDirInfo = new System.IO.DirectoryInfo(path);
+			returnValue.Name = currDirInfo.Name;
+			returnValue.EnvironmentVariables = new Dictionary<string, string>();
+			returnValue.IncludePath = new List<string>();
+			if (!returnValue.LoadMetaData(Path.Combine(path, "manifest.xml")))
+			{
+				returnValue = null;
+			}
+
 			return returnValue;
 		}
 
@@ -129,29 +165,100 @@ namespace KitManagement.Core
 		{
 			bool returnValue = false;
 
-			_kitMetaData = new XPathDocument(path);
+			try
+			{
+				// A missing Kit root element, or any exception, makes the load fail.
+				_kitMetaData = new XPathDocument(path);
+				XPathNavigator kitNav = _kitMetaData.CreateNavigator().SelectSingleNode("Kit");
+				if (kitNav != null)
+				{
+					returnValue = true;
+
+					XPathNavigator nameNav = kitNav.SelectSingleNode("Name");
+					if (nameNav != null)
+					{
+						Name = nameNav.Value;
+					}
+					XPathNavigator versionNav = kitNav.SelectSingleNode("Version");
+					if (versionNav != null)
+					{
+						Version = versionNav.Value;
+					}
+					XPathNavigator revNav = kitNav.SelectSingleNode("Revision");
+					if (revNav != null)
+					{
+						Revision = revNav.Value;
+					}
+					ScanForIncludePath();
+				}
+			}
+			catch
+			{
+				_kitMetaData = null;
+				returnValue = false;
+			}
 			return returnValue;
 		}
 
+		/// <summary>
+		/// Scans the kit directory for all the dirs with an inc directory and adds that directory
+		/// to the list of include directories
+		/// </summary>
 		private void ScanForIncludePath()
 		{
+			if (System.IO.Directory.Exists(this.KitDirectory))
+			{
+				string[] dirs = System.IO.Directory.GetDirectories(this.KitDirectory);
+
+				foreach (string dir in dirs)
+				{
+					if (System.IO.Directory.Exists(dir + @"\inc"))
+					{
+						string currPath = FileSystem.MakePathRelative(this.KitDirectory, dir);
+						// Entries are relative to KitDirectory with a leading backslash, for
+						// example "\foo\inc".
+						this.IncludePath.Add(@"\" + currPath + @"\inc");
+					}
+				}
+			}
 		}
 
 		public void MakeDefault()
 		{
-		}
-
-		public void Remove()
-		{
+			System.Environment.SetEnvironmentVariable("BREWMP_KIT", this.KitDirectory, EnvironmentVariableTarget.Machine);
 		}
 
 		/// <summary>
-		/// Equality holds only against a Toolset, Platform or Testset with the same
-		/// case-insensitive DirectoryPath, never against another Kit.
+		/// Clears BREWMP_KIT only when this kit is the default, then deletes the directory,
+		/// ignoring any deletion error.
+		/// </summary>
+		public void Remove()
+		{
+			if (IsDefault())
+			{
+				System.Environment.SetEnvironmentVariable("BREWMP_KIT", null, EnvironmentVariableTarget.Machine);
+			}
+			try
+			{
+				FileSystem.DeleteDirectory(DirectoryPath);
+			}
+			catch { }
+		}
+
+		/// <summary>
+		/// Equality holds against a Kit, Toolset, Platform or Testset with the same
+		/// case-insensitive DirectoryPath.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
-			if (obj is Toolset)
+			if (obj is Kit)
+			{
+				Kit other = obj as Kit;
+				string otherPath = other.DirectoryPath.ToLower();
+				string thispath = this.DirectoryPath.ToLower();
+				return otherPath.Equals(thispath);
+			}
+			else if (obj is Toolset)
 			{
 				Toolset other = obj as Toolset;
                 string otherPath = other.DirectoryPath.ToLower();
@@ -182,6 +289,30 @@ namespace KitManagement.Core
 
 		public int QueryXPath(string xPath, ref string returnValue)
 		{
+			if (XPathNavigator != null)
+			{
+				try
+				{
+					returnValue = string.Empty;
+					XPathNodeIterator nodeIterator = XPathNavigator.Select(xPath);
+					if (nodeIterator.Count > 0)
+					{
+						while (nodeIterator.MoveNext())
+						{
+							if (returnValue != string.Empty)
+								returnValue += "\n";
+							returnValue += nodeIterator.Current.Value;
+						}
+						return 0;
+					}
+				}
+				catch (Exception x)
+				{
+					Console.Write("Can't find XPath exception: " + x.Message);
+				}
+			}
+
+			System.Console.WriteLine("Invalid XPath Query");
 			return -1;
 		}
 		#endregion // Methods
