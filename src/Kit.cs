@@ -138,7 +138,7 @@ namespace KitManagement.Core
 		/// Load the kit from the given directory.
 		/// </summary>
 		/// <param name="path">Root directory on disk for the kit</param>
-		/// <returns>A new kit</returns>
+		/// <returns>The kit at the given path - or null if the path is not valid</returns>
 		public static Kit LoadFrom(string path)
 		{
 			Kit returnValue = new Kit();
