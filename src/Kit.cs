@@ -284,7 +284,7 @@ namespace KitManagement.Core
 
 		public override int GetHashCode()
 		{
-			return DirectoryPath.GetHashCode();
+			return DirectoryPath.ToLower().GetHashCode();
 		}
 
 		public int QueryXPath(string xPath, ref string returnValue)

@@ -209,10 +209,13 @@ namespace KitManagement.Core
 			}
 
 			// Now that we have the main key, run the actions.
-			foreach (RegistryAction ra in _actions)
+			using (regKey)
 			{
-				// Actions run in the order of their XML elements, all against the same opened key.
-				ra.Execute(regKey, keywords);
+				foreach (RegistryAction ra in _actions)
+				{
+					// Actions run in the order of their XML elements, all against the same opened key.
+					ra.Execute(regKey, keywords);
+				}
 			}
 		}
 		#endregion // Methods

@@ -320,8 +320,10 @@ namespace KitManagement.Core
 			{
 				System.Diagnostics.ProcessStartInfo psi = new ProcessStartInfo(removePath);
 				psi.Arguments = @"/S";
-				System.Diagnostics.Process uninstallProcess = System.Diagnostics.Process.Start(psi);
-				uninstallProcess.WaitForExit();
+				using (System.Diagnostics.Process uninstallProcess = System.Diagnostics.Process.Start(psi))
+				{
+					uninstallProcess.WaitForExit();
+				}
 			}
 			try
 			{
@@ -331,8 +333,7 @@ namespace KitManagement.Core
 		}
 
 		/// <summary>
-		/// Identity is the case-insensitive DirectoryPath. GetHashCode hashes the path with its
-		/// case intact, so two paths differing only in case compare equal but may hash differently.
+		/// Identity is the case-insensitive DirectoryPath; GetHashCode hashes it the same way.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
@@ -349,7 +350,7 @@ namespace KitManagement.Core
 
 		public override int GetHashCode()
 		{
-			return DirectoryPath.GetHashCode();
+			return DirectoryPath.ToLower().GetHashCode();
 		}
 
 		/// <summary>

@@ -364,7 +364,7 @@ namespace KitManagement.Core
 			{
 				// Optional components are uninstalled first, and only those reported as installed
 				// and uninstallable. Default components are always uninstalled, and BREWMP_TOOLSET
-				// is cleared last.
+				// is cleared last when this toolset is the default.
 				if (c.IsInstalled == true && c.CanUninstall)
 				{
 					c.UnInstall();
@@ -376,8 +376,11 @@ namespace KitManagement.Core
 				c.UnInstall();
 			}
 
-			// Remove environment variables
-			System.Environment.SetEnvironmentVariable("BREWMP_TOOLSET", null, EnvironmentVariableTarget.Machine);
+			// Remove environment variables, only when they belong to this toolset
+			if (IsDefault)
+			{
+				System.Environment.SetEnvironmentVariable("BREWMP_TOOLSET", null, EnvironmentVariableTarget.Machine);
+			}
 		}
 
 		/// <summary>
@@ -385,15 +388,17 @@ namespace KitManagement.Core
 		/// </summary>
 		public void Remove()
 		{
-			// Disable runs unconditionally, even when this toolset is not the default.
+			// Disable runs unconditionally; it clears BREWMP_TOOLSET only when this toolset is the default.
 			Disable();
 			string removePath = System.IO.Path.Combine(DirectoryPath, @"RemoveThisToolset.exe" );
 			if (File.Exists(removePath))
 			{
 				System.Diagnostics.ProcessStartInfo psi = new ProcessStartInfo(removePath);
 				psi.Arguments = @"/S";
-				Process uninstallProcess = Process.Start(psi);
-				uninstallProcess.WaitForExit();
+				using (Process uninstallProcess = Process.Start(psi))
+				{
+					uninstallProcess.WaitForExit();
+				}
 			}
 
 			try
@@ -417,7 +422,7 @@ namespace KitManagement.Core
 
 		public override int GetHashCode()
 		{
-			return DirectoryPath.GetHashCode();
+			return DirectoryPath.ToLower().GetHashCode();
 		}
 
 		public int QueryXPath(string xPath, ref string returnValue)
