@@ -59,10 +59,10 @@ namespace KitManagement.Core
 		/// </summary>
 		public static RegistryInstruction FromXml(XPathNavigator nav)
 		{
-			RegistryInstruction registryAction = null;
+			RegistryInstruction registryInstruction = null;
 			if (nav.LocalName == XmlTag)
 			{
-				registryAction = new RegistryInstruction();
+				registryInstruction = new RegistryInstruction();
 				string rootString = nav.GetAttribute("Root", "");
 				if (String.IsNullOrEmpty(rootString))
 				{
@@ -71,7 +71,7 @@ namespace KitManagement.Core
 				}
 				try
 				{
-					registryAction.Root = (RegistryRoot)Enum.Parse(typeof(RegistryRoot), rootString);
+					registryInstruction.Root = (RegistryRoot)Enum.Parse(typeof(RegistryRoot), rootString);
 				}
 				catch (Exception e)
 				{
@@ -85,22 +85,22 @@ namespace KitManagement.Core
 					throw new System.ApplicationException(
 						String.Format("Registry instructions must include Key.\n{0}", nav.OuterXml));
 				}
-				registryAction.Key = keyString;
+				registryInstruction.Key = keyString;
 
 				// Child elements that RegistryAction.FromXml turns into null are dropped, so an
 				// unrecognised child has no effect.
 				foreach (XPathNavigator rn in nav.SelectChildren(XPathNodeType.Element))
 				{
-					RegistryAction actionInstruction = RegistryAction.FromXml(rn);
-					if (actionInstruction != null)
+					RegistryAction action = RegistryAction.FromXml(rn);
+					if (action != null)
 					{
-						registryAction._actions.Add(actionInstruction);
+						registryInstruction._actions.Add(action);
 					}
 				}
 				string errMsg = nav.GetAttribute("ErrMsg", "");
-				registryAction.ErrMsg = errMsg;
+				registryInstruction.ErrMsg = errMsg;
 			}
-			return registryAction;
+			return registryInstruction;
 		}
 
 		/// <summary>
