@@ -356,8 +356,6 @@ namespace KitManagement.Core
 		/// </summary>
 		public void Disable()
 		{
-			// Build the keywords
-			var keywords = MakeKeywords();
 			// Run the uninstall install instructions on optional components first
 			// Don't uninstall them if they are not installed or if they cannot be uninstalled
 			foreach (ToolsetComponent c in _optionalComponents)
